@@ -22,12 +22,8 @@ namespace Front
 
     public record User(string Name, string Pin) : IUser;
 
-    public class Credentials : ICredentials
-    {
-        public Credentials(User user) => User = user;
-
-        public User User { get; }
-    }
+    /// <summary>Issued to a user who signs in with a PIN.</summary>
+    public record Credentials(User User) : ICredentials;
 
     public class Order : IOrder
     {
