@@ -58,6 +58,8 @@ namespace Get.Plugins.STC.Qitaf.Tests
         private void AddPayment(ViewManager view) =>
             Processor.OnPaymentAdded(_order, null!, null!, _front, null!, view, new PaymentDataContext());
 
+        private void AddGuestPayment() => AddPayment(new ViewManager(new NumberInputDialogResult(Guest)));
+
         private PaymentDataContext Pay(decimal sum, ViewManager view)
         {
             var context = new PaymentDataContext();
@@ -67,7 +69,7 @@ namespace Get.Plugins.STC.Qitaf.Tests
 
         private PaymentDataContext AddAndPay(decimal sum)
         {
-            AddPayment(new ViewManager(new NumberInputDialogResult(Guest)));
+            AddGuestPayment();
             return Pay(sum, new ViewManager(new StringInputDialogResult(LastOtp())));
         }
 
@@ -89,7 +91,7 @@ namespace Get.Plugins.STC.Qitaf.Tests
         {
             var sent = ApiOutput.ToString().Length;
 
-            AddPayment(new ViewManager(new NumberInputDialogResult(Guest)));
+            AddGuestPayment();
 
             Assert.Contains($"SMS to {Guest}: Your OTP is", ApiOutput.ToString().Substring(sent));
             Assert.Equal(Guest.ToString(), _order.ExternalData["PhoneNumber"]);
@@ -130,7 +132,7 @@ namespace Get.Plugins.STC.Qitaf.Tests
         [Fact]
         public void Pay_CancelledDialogAsksAgain_ScannedOtpRedeems()
         {
-            AddPayment(new ViewManager(new NumberInputDialogResult(Guest)));
+            AddGuestPayment();
             var balance = Api.Balance(Guest);
             var view = new ViewManager(null, new BarcodeInputDialogResult(LastOtp()));
 
@@ -146,7 +148,7 @@ namespace Get.Plugins.STC.Qitaf.Tests
             var noPhone = Assert.Throws<PaymentActionFailedException>(() => Pay(1m, new ViewManager(new StringInputDialogResult("1"))));
             Assert.Contains("phone number from cache is empty", noPhone.Message);
 
-            AddPayment(new ViewManager(new NumberInputDialogResult(Guest)));
+            AddGuestPayment();
             var balance = Api.Balance(Guest);
             var wrongOtp = LastOtp() == "111111" ? "222222" : "111111";
             var failure = Assert.Throws<PaymentActionFailedException>(() => Pay(1m, new ViewManager(new StringInputDialogResult(wrongOtp))));
