@@ -24,11 +24,6 @@ namespace Get.Plugins.STC.Qitaf
         private const string SuccessfullTransactionKey = "SuccessfullTransactionGlobalId";
         private static readonly HttpClient _client;
         private static readonly HttpClientHandler _clientHandler;
-        /// <summary>
-        /// Holds the GlobalId header of the most recent POST. It is shared across all calls, so it
-        /// only matches a given request until the next PostRequest starts.
-        /// </summary>
-        private static string? _requestGlobalId;
 
         /// <summary>
         /// Runs once per process. Settings are read here, so a later change to ApiURL, Token or
@@ -63,7 +58,7 @@ namespace Get.Plugins.STC.Qitaf
         /// list it returns the first error as a BaseResponse, so callers must check Code and
         /// Description. Otherwise it throws ApiClientException.
         /// </summary>
-        private static async Task<BaseResponse?> PostRequest(IRequest requestBody, string endpoint)
+        private static async Task<BaseResponse?> PostRequest(IRequest requestBody, string endpoint, string? requestGlobalId = null)
         {
             // Created up front so the finally block always has something to dispose, even if
             // serialization throws before the real message is built.
@@ -86,13 +81,13 @@ namespace Get.Plugins.STC.Qitaf
                     RequestUri = new Uri(endpoint, UriKind.Relative)
                 };
 
-                // A fresh GUID per request. RedeemPoints reads it back right after the await to
-                // build the reverse reference.
-                _requestGlobalId = Guid.NewGuid().ToString();
-                request.Headers.Add("GlobalId", _requestGlobalId);
+                // A fresh GUID per request, unless the caller passes its own. RedeemPoints passes one
+                // to build the reverse reference.
+                requestGlobalId ??= Guid.NewGuid().ToString();
+                request.Headers.Add("GlobalId", requestGlobalId);
                 
                 PluginContext.Log.Info("====================== HEADER GLOBAL ID =====================");
-                PluginContext.Log.Info(_requestGlobalId);
+                PluginContext.Log.Info(requestGlobalId);
 
                 var response = await _client.SendAsync(request);
 
@@ -109,9 +104,7 @@ namespace Get.Plugins.STC.Qitaf
                 }
 
                 var errorResult = Newtonsoft.Json.JsonConvert.DeserializeObject<BaseErrorResponse>(responseContent);
-                // Errors is not null-checked; a 4xx/5xx body without an "errors" array makes Any
-                // throw.
-                if (errorResult != null && errorResult.Errors.Any())
+                if (errorResult?.Errors != null && errorResult.Errors.Any())
                 {
                     PluginContext.Log.Error("Request returned errors from server!");
                     foreach (var error in errorResult.Errors)
@@ -160,17 +153,16 @@ namespace Get.Plugins.STC.Qitaf
                 // The same timestamp goes into the request and into the saved reversal data, so
                 // the reverse call can reference the original RequestDate exactly.
                 var requestDateTime = DateTime.Now;
+                var requestGlobalId = Guid.NewGuid().ToString();
                 var request = new RedeemPointsRequest(guestPhone, requestDateTime,pin,amount);
-                var response = await PostRequest(request, "api/v1/redemption/redeem");
+                var response = await PostRequest(request, "api/v1/redemption/redeem", requestGlobalId);
                 // response may be null if the body deserializes to null; the access then throws
                 // and is logged below.
                 if (response.Code == ApiSuccessesStatusCode
                     && String.Equals(response.Description, ApiSuccessesStatus))
                 {
                     PluginContext.Log.Info("Redeem points successfully completed!");
-                    // Read after the await. A concurrent PostRequest on another thread can
-                    // overwrite _requestGlobalId in between.
-                    var dataForReverseRedeem = new ReverseRedeemRequestParams(requestDateTime, _requestGlobalId!, guestPhone);
+                    var dataForReverseRedeem = new ReverseRedeemRequestParams(requestDateTime, requestGlobalId, guestPhone);
                     paymentDataContext.SetCustomData(dataForReverseRedeem);
                     return true;
                 }

@@ -8,12 +8,6 @@ namespace Get.Plugins.STC.Qitaf
     /// </summary>
     public static class OperationServiceExtencions
     {
-        /// <summary>
-        /// Operations run as the plugin user identified by this PIN; a mismatch makes
-        /// AuthenticateByPin throw.
-        /// </summary>
-        private const string Pin = "12344321";
-
         public static Resto.Front.Api.Data.Security.ICredentials GetCredentials(this IOperationService operationService)
         {
             if (operationService is null)
@@ -21,7 +15,9 @@ namespace Get.Plugins.STC.Qitaf
 
             try
             {
-                return operationService.AuthenticateByPin(Pin);
+                // Operations run as the plugin user identified by the PluginUserPin setting; a
+                // mismatch makes AuthenticateByPin throw.
+                return operationService.AuthenticateByPin(Properties.Settings.Default.PluginUserPin);
             }
             catch (Resto.Front.Api.Exceptions.AuthenticationException)
             {

@@ -77,8 +77,7 @@ namespace Get.Plugins.STC.Qitaf
             {
                 IInputDialogResult inputDialogResult;
                 
-                // Loops until the cashier enters something. A cancelled dialog returns null, so
-                // there is no way out except entering a value.
+                // A cancelled dialog returns null, which fails the payment; the cashier may pay again.
                 do
                 {
                     inputDialogResult = viewManager.ShowExtendedInputDialog("Please enter a OTP code from the client’s mobile phone",
@@ -90,7 +89,7 @@ namespace Get.Plugins.STC.Qitaf
                             TabTitleNumericString = "Enter or scan OTP code"
                         });
                     if (inputDialogResult is null)
-                        viewManager.ShowErrorPopup("Entered Otp code is incorrect, retry?");
+                        throw new PaymentActionFailedException("Entering the OTP code was cancelled.");
                 } while (inputDialogResult is null);
 
                 // Stays 0 if the result is neither a string nor a barcode; that value is still
@@ -154,13 +153,15 @@ namespace Get.Plugins.STC.Qitaf
                 var dataForReverseRedeem = context.GetCustomData<ReverseRedeemRequestParams>();
                 var response = ApiClient.ReverseRedeem(dataForReverseRedeem).Result;
 
-                // A failed reversal is neither shown nor thrown, so the return still completes.
+                // A failed reversal is thrown, so the front shows it and the return does not complete.
                 if (response.Code == ApiSuccessesStatusCode
                     && String.Equals(response.Description, ApiSuccessesStatus))
                 {
                     PluginContext.Log.Info("Revers redeem successfully completed!");
                     viewManager.ShowOkPopup("Info", "Revers redeem successfully completed!");
                 }
+                else
+                    throw new PaymentActionFailedException($"Code: {response.Code}\nDescription: {response.Description}");
             }
         }
 

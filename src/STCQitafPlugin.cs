@@ -18,8 +18,10 @@ namespace Get.Plugins.STC.Qitaf
 
         public STCQitafPlugin()
         {
-            // Prompts to attach a debugger every time the plugin starts.
+            // Prompts to attach a debugger when a debug build of the plugin starts.
+#if DEBUG
             Debugger.Launch();
+#endif
             
             _paymentProcessor = new PaymentProcessor();
 

@@ -102,5 +102,20 @@ namespace Get.Plugins.STC.Qitaf.Properties
                 this["TerminalId"] = value;
             }
         }
+        
+        [UserScopedSetting]
+        [DebuggerNonUserCode]
+        [DefaultSettingValue("12344321")]
+        public string PluginUserPin
+        {
+            get
+            {
+                return (string)this["PluginUserPin"];
+            }
+            set
+            {
+                this["PluginUserPin"] = value;
+            }
+        }
     }
 }

@@ -50,7 +50,12 @@ namespace LoyaltyApi
                 try
                 {
                     while (true)
-                        Handle(await _listener.GetContextAsync());
+                    {
+                        var context = await _listener.GetContextAsync();
+                        Handle(context);
+                        // Close, not Dispose: Dispose drops the connection, which the client may already be reusing.
+                        context.Response.Close();
+                    }
                 }
                 catch (Exception ex) when (ex is HttpListenerException or ObjectDisposedException)
                 {
@@ -60,7 +65,7 @@ namespace LoyaltyApi
 
         private void Handle(HttpListenerContext context)
         {
-            using var response = context.Response;
+            var response = context.Response;
             var request = context.Request;
             if (request.Headers["X-Secret-Token"] != _token || request.Headers["Authorization"] != _authorization)
             {

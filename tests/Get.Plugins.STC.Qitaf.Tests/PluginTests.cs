@@ -130,15 +130,17 @@ namespace Get.Plugins.STC.Qitaf.Tests
         }
 
         [Fact]
-        public void Pay_CancelledDialogAsksAgain_ScannedOtpRedeems()
+        public void Pay_CancelledDialogFails_ScannedOtpRedeems()
         {
             AddGuestPayment();
             var balance = Api.Balance(Guest);
             var view = new ViewManager(null, new BarcodeInputDialogResult(LastOtp()));
 
+            Assert.Throws<PaymentActionFailedException>(() => Pay(12.355m, view));
+            Assert.Equal(balance, Api.Balance(Guest));
+
             Pay(12.355m, view);
 
-            Assert.Equal("Entered Otp code is incorrect, retry?", view.Popups.Single().Message);
             Assert.Equal(balance - 1236, Api.Balance(Guest));
         }
 
@@ -173,9 +175,19 @@ namespace Get.Plugins.STC.Qitaf.Tests
             Assert.Equal(balance, Api.Balance(Guest));
             Assert.Equal(2, view.Popups.Count(p => p == ("Info", "Revers redeem successfully completed!")));
 
-            Processor.ReturnPayment(5m, _order.Id, Guid.Empty, Guid.Empty, null!, null!, null!, view, returned);
+            var again = Assert.Throws<PaymentActionFailedException>(() =>
+                Processor.ReturnPayment(5m, _order.Id, Guid.Empty, Guid.Empty, null!, null!, null!, view, returned));
+            Assert.Contains("reversed already", again.Message);
             Assert.Equal(balance, Api.Balance(Guest));
             Assert.Equal(2, view.Popups.Count);
+
+            AddGuestPayment();
+            var concurrent = new PaymentDataContext();
+            var redeem = ApiClient.RedeemPoints(concurrent, Guest, int.Parse(LastOtp()), 300);
+            ApiClient.GetOtpCode(UnknownGuest).Wait();
+            Assert.True(redeem.Result);
+            Processor.ReturnPayment(3m, _order.Id, Guid.Empty, Guid.Empty, null!, null!, null!, view, concurrent);
+            Assert.Equal(balance, Api.Balance(Guest));
         }
 
         [Fact]
