@@ -75,17 +75,22 @@ namespace Get.Plugins.STC.Qitaf
         {
             try
             {
+                IInputDialogResult inputDialogResult;
+                
                 // A cancelled dialog returns null, which fails the payment; the cashier may pay again.
-                var inputDialogResult = viewManager.ShowExtendedInputDialog("Please enter a OTP code from the client’s mobile phone",
-                    "",
-                    new ExtendedInputDialogSettings()
-                    {
-                        EnableNumericString = true,
-                        EnableBarcode = true,
-                        TabTitleNumericString = "Enter or scan OTP code"
-                    });
-                if (inputDialogResult is null)
-                    throw new PaymentActionFailedException("Entering the OTP code was cancelled.");
+                do
+                {
+                    inputDialogResult = viewManager.ShowExtendedInputDialog("Please enter a OTP code from the client’s mobile phone",
+                        "",
+                        new ExtendedInputDialogSettings()
+                        {
+                            EnableNumericString = true,
+                            EnableBarcode = true,
+                            TabTitleNumericString = "Enter or scan OTP code"
+                        });
+                    if (inputDialogResult is null)
+                        throw new PaymentActionFailedException("Entering the OTP code was cancelled.");
+                } while (inputDialogResult is null);
 
                 // Stays 0 if the result is neither a string nor a barcode; that value is still
                 // sent as the PIN.
