@@ -48,9 +48,7 @@ namespace Get.Plugins.STC.Qitaf
             // value become '?'.
             byte[] bytes = Encoding.ASCII.GetBytes(Properties.Settings.Default.UserName + ":" + Properties.Settings.Default.Password);
             string base64 = Convert.ToBase64String(bytes);
-            var authHeaderValue = new AuthenticationHeaderValue("Basic", base64);
-
-            return authHeaderValue;
+            return new AuthenticationHeaderValue("Basic", base64);
         }
 
         /// <summary>
@@ -131,8 +129,7 @@ namespace Get.Plugins.STC.Qitaf
             try
             {
                 var request = new BaseRequest(guestPhone);
-                var response = await PostRequest(request, "api/v1/redemption/otp");
-                return response;
+                return await PostRequest(request, "api/v1/redemption/otp");
             }
             catch (Exception ex)
             {
@@ -185,8 +182,7 @@ namespace Get.Plugins.STC.Qitaf
             try
             {
                 var request = new ReversRedeemRequest(redeemRequestParams.GuestPhone, redeemRequestParams.RequestGlobalId, redeemRequestParams.RequestDate);
-                var response = await PostRequest(request, "api/v1/redemption/redeem");
-                return response;
+                return await PostRequest(request, "api/v1/redemption/redeem");
             }
             catch (Exception ex)
             {
